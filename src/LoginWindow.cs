@@ -4,7 +4,6 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Threading;
 using System.Windows.Forms;
-using AccountInfo;
 
 namespace AccountInfoLibrary
 {
@@ -316,9 +315,9 @@ namespace AccountInfoLibrary
             string passwordHash = Crypto.CreateMd5Hash(password);
             try
             {
-                if (Service.ValidateAccount(UserName, passwordHash))
+                if (AccountInfo.ValidateWithSubscriptionInfo(UserName, passwordHash))
                 {
-                    SubscriptionInfo si = Service.GetSubscription(UserName, passwordHash);
+                    AccountInfo.SubscriptionInfo si = AccountInfo.GetSubscriptionInfo(UserName, passwordHash);
                     if (si.groups.Contains("suspended") || si.groups.Contains("inactive"))
                         Closing();
                     else
