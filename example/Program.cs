@@ -6,9 +6,16 @@ class Program
     [STAThread]
     static void Main(string[] args)
     {
-        AccountInfo.AccountID = new Guid(args[0]);
-        AccountInfo.UserName = args[1];
-        AccountInfo.Password_RawText = args[2];
+        if (args.Length < 3)
+        {
+            Console.WriteLine("PromptForInfo: " + AccountInfo.PromptForInfo(null));
+        }
+        else
+        {
+            AccountInfo.AccountID = new Guid(args[0]);
+            AccountInfo.UserName = args[1];
+            AccountInfo.Password_RawText = args[2];
+        }
         Console.WriteLine("AccountID: " + AccountInfo.AccountID);
         Console.WriteLine("UserName: " + AccountInfo.UserName);
         Console.WriteLine("HasCompleteInfo: " + AccountInfo.HasCompleteInfo);

@@ -1,5 +1,4 @@
 using System;
-using AccountInfoLibrary;
 using Microsoft.Win32;
 using NUnit.Framework;
 

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
-using AccountInfoLibrary;
 using NUnit.Framework;
 
 namespace AccountInfoLibrary.Tests
@@ -72,6 +71,7 @@ namespace AccountInfoLibrary.Tests
             Find<Button>(form, name).PerformClick();
         }
 
+        // Mono's message box keeps its text in the field msgbox_text.
         static bool IsMessage(Form form, string text)
         {
             FieldInfo message = form.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic);
