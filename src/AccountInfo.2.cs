@@ -74,6 +74,7 @@ namespace AccountInfoLibrary
         {
             AccountInfoEditor edit = new AccountInfoEditor { PelmeVoDesktopServer = true };
             DialogResult result = edit.ShowDialog(owner);
+            edit.Dispose();
             return (HasCompleteInfo);
         }
 
@@ -93,7 +94,7 @@ namespace AccountInfoLibrary
             {
                 try
                 {
-                    RegistryKey baseKey = RegistryKey.OpenRemoteBaseKey(RegistryHive.LocalMachine, "");
+                    RegistryKey baseKey = RegistryKey.OpenRemoteBaseKey(RegistryHive.CurrentUser, "");
                     RegistryKey key = baseKey.OpenSubKey(ACCOUNT_INFO_KEY);
                     object o = key.GetValue(@"ua");
 
@@ -126,7 +127,7 @@ namespace AccountInfoLibrary
             {
                 try
                 {
-                    RegistryKey baseKey = RegistryKey.OpenRemoteBaseKey(RegistryHive.LocalMachine, "");
+                    RegistryKey baseKey = RegistryKey.OpenRemoteBaseKey(RegistryHive.CurrentUser, "");
                     RegistryKey key = baseKey.OpenSubKey(ACCOUNT_INFO_KEY);
                     object o = key.GetValue(@"un");
 
@@ -134,7 +135,7 @@ namespace AccountInfoLibrary
                 }
                 catch (NullReferenceException)
                 {
-                    RegistryKey baseKey = RegistryKey.OpenRemoteBaseKey(RegistryHive.CurrentUser, "");
+                    RegistryKey baseKey = RegistryKey.OpenRemoteBaseKey(RegistryHive.LocalMachine, "");
 
                     if (baseKey == null)
                         return ("");
@@ -173,7 +174,7 @@ namespace AccountInfoLibrary
             {
                 try
                 {
-                    RegistryKey baseKey = RegistryKey.OpenRemoteBaseKey(RegistryHive.LocalMachine, "");
+                    RegistryKey baseKey = RegistryKey.OpenRemoteBaseKey(RegistryHive.CurrentUser, "");
                     RegistryKey key = baseKey.OpenSubKey(ACCOUNT_INFO_KEY);
                     object o = key.GetValue("pw");
 
@@ -181,7 +182,7 @@ namespace AccountInfoLibrary
                 }
                 catch (NullReferenceException)
                 {
-                    RegistryKey baseKey = RegistryKey.OpenRemoteBaseKey(RegistryHive.CurrentUser, "");
+                    RegistryKey baseKey = RegistryKey.OpenRemoteBaseKey(RegistryHive.LocalMachine, "");
 
                     if (baseKey == null)
                         return ("");
@@ -220,7 +221,7 @@ namespace AccountInfoLibrary
             {
                 try
                 {
-                    RegistryKey baseKey = RegistryKey.OpenRemoteBaseKey(RegistryHive.LocalMachine, "");
+                    RegistryKey baseKey = RegistryKey.OpenRemoteBaseKey(RegistryHive.CurrentUser, "");
                     RegistryKey key = baseKey.OpenSubKey(ACCOUNT_INFO_KEY);
                     object o = key.GetValue("pw");
 
@@ -228,7 +229,7 @@ namespace AccountInfoLibrary
                 }
                 catch (NullReferenceException)
                 {
-                    RegistryKey baseKey = RegistryKey.OpenRemoteBaseKey(RegistryHive.CurrentUser, "");
+                    RegistryKey baseKey = RegistryKey.OpenRemoteBaseKey(RegistryHive.LocalMachine, "");
 
                     if (baseKey == null)
                         return ("");
@@ -345,10 +346,12 @@ namespace AccountInfoLibrary
             if (dr == DialogResult.OK)
             {
                 userName = lw.UserName;
+                lw.Dispose();
                 return (true);
             }
             else
             {
+                lw.Dispose();
                 return (false);
             }
         }

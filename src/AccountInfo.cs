@@ -71,7 +71,9 @@ namespace AccountInfoLibrary
 		/// <returns><c>true</c> if the dialog was confirmed and the account info is complete.</returns>
 		public static bool PromptForInfo(IWin32Window owner = null)
 		{
-			DialogResult res = new AccountInfoForm(false).ShowDialog(owner);
+			AccountInfoForm form = new AccountInfoForm(false);
+			DialogResult res = form.ShowDialog(owner);
+			form.Dispose();
 			if (HasCompleteInfo)
 			{
 				return res == DialogResult.OK;
@@ -84,7 +86,9 @@ namespace AccountInfoLibrary
 		/// </summary>
 		public static void PromptForInfo()
         {
-            new AccountInfoForm(false).ShowDialog();
+            AccountInfoForm form = new AccountInfoForm(false);
+            form.ShowDialog();
+            form.Dispose();
         }
 
 		/// <summary>
@@ -349,8 +353,10 @@ namespace AccountInfoLibrary
 			if (result == DialogResult.OK)
 			{
 				userName = login.UserName;
+				login.Dispose();
 				return true;
 			}
+			login.Dispose();
 			return false;
 		}
 
@@ -616,7 +622,7 @@ namespace AccountInfoLibrary
             {
                 try
                 {
-                    if (string.IsNullOrEmpty(Password_Encrypted))
+                    if (!string.IsNullOrEmpty(Password_Encrypted))
                     {
                         RegistryKey parent = Registry.CurrentUser;
                         if (parent == null)
