@@ -45,12 +45,6 @@ namespace AccountInfoLibrary
             Close();
         }
 
-        private void buttonCancel_Click(object sender, EventArgs e)
-        {
-            DialogResult = DialogResult.Cancel;
-            Close();
-        }
-
         protected override void Dispose(bool disposing)
         {
             if (disposing)
@@ -139,7 +133,6 @@ namespace AccountInfoLibrary
             buttonCancel.TabIndex = 7;
             buttonCancel.Text = "Cancel";
             buttonCancel.UseVisualStyleBackColor = true;
-            buttonCancel.Click += buttonCancel_Click;
             // 
             // AccountInfoForm
             // 
