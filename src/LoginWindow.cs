@@ -32,10 +32,10 @@ namespace AccountInfoLibrary
             Text = String.Format(Text, "License Server", this.application);
             textBoxUserName.KeyPress += textBoxKeyPress;
             textBoxPassword.KeyPress += textBoxKeyPress;
-            getValues(usernames);
+            SetUserNames(usernames);
         }
 
-        private void getValues(List<KeyValuePair<string, string>> usernames)
+        private void SetUserNames(List<KeyValuePair<string, string>> usernames)
         {
             if (usernames != null)
             {
@@ -59,12 +59,12 @@ namespace AccountInfoLibrary
 
         private delegate void InvokeCallback();
 
-        private void Closing()
+        private void CloseWithOK()
         {
             if (InvokeRequired)
             {
-                InvokeCallback close = Closing;
-                IAsyncResult result = BeginInvoke(close);
+                InvokeCallback close = CloseWithOK;
+                BeginInvoke(close);
                 return;
             }
             DialogResult = DialogResult.OK;
@@ -76,7 +76,7 @@ namespace AccountInfoLibrary
             if (InvokeRequired)
             {
                 InvokeCallback enable = UpdateControlsAsync;
-                IAsyncResult result = BeginInvoke(enable);
+                BeginInvoke(enable);
                 return;
             }
             TopMost = true;
@@ -319,7 +319,7 @@ namespace AccountInfoLibrary
                 {
                     AccountInfo.SubscriptionInfo si = AccountInfo.GetSubscriptionInfo(UserName, passwordHash);
                     if (si.groups.Contains("suspended") || si.groups.Contains("inactive"))
-                        Closing();
+                        CloseWithOK();
                     else
                         MessageBox.Show("Please remove your Northwind credit card\n" +
                                         "and transaction into your new credit card.  Go to:\n" +
