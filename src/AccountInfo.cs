@@ -141,12 +141,12 @@ namespace AccountInfoLibrary
                     {
                         return "";
                     }
-                    RegistryKey writeInKey = parent.OpenSubKey(REGISTRY_PATH);
-                    if (writeInKey == null)
+                    RegistryKey key = parent.OpenSubKey(REGISTRY_PATH);
+                    if (key == null)
                     {
                         return "";
                     }
-					object un = writeInKey.GetValue(Encryption.DecryptPassword("UzsRlGMrX6LvVjvpFuZXL"));
+					object un = key.GetValue(Encryption.DecryptPassword("UzsRlGMrX6LvVjvpFuZXL"));
                     if (un == null)
                     {
                         return "";
@@ -181,17 +181,17 @@ namespace AccountInfoLibrary
                 }
                 catch (NullReferenceException)
                 {
-					Microsoft.Win32.RegistryKey parent = Registry.LocalMachine;
+					RegistryKey parent = Registry.LocalMachine;
                     if (parent == null)
                     {
                         return "";
                     }
-                    Microsoft.Win32.RegistryKey writeInKey = parent.OpenSubKey(REGISTRY_PATH);
-                    if (writeInKey == null)
+                    RegistryKey key = parent.OpenSubKey(REGISTRY_PATH);
+                    if (key == null)
                     {
                         return "";
                     }
-					object pw = writeInKey.GetValue(Encryption.DecryptPassword("pzTS4QWQEF7GjSN2Lz+5FHB5+M=="));
+					object pw = key.GetValue(Encryption.DecryptPassword("pzTS4QWQEF7GjSN2Lz+5FHB5+M=="));
                     if (pw == null)
                     {
                         return "";
@@ -231,12 +231,12 @@ namespace AccountInfoLibrary
                     {
                         return "";
                     }
-                    RegistryKey writeInKey = parent.OpenSubKey(REGISTRY_PATH);
-                    if (writeInKey == null)
+                    RegistryKey key = parent.OpenSubKey(REGISTRY_PATH);
+                    if (key == null)
                     {
                         return "";
                     }
-					object pw = writeInKey.GetValue(Encryption.DecryptPassword("pzTS4QWQEF7GjSN2Lz+5FHB5+M=="));
+					object pw = key.GetValue(Encryption.DecryptPassword("pzTS4QWQEF7GjSN2Lz+5FHB5+M=="));
                     if (pw == null)
                     {
                         return "";
@@ -301,8 +301,8 @@ namespace AccountInfoLibrary
 			byte[] plainTextBytes = Encoding.UTF8.GetBytes(plainText);
             MemoryStream memoryStream = new MemoryStream();
             PasswordDeriveBytes DerivedPassword = new PasswordDeriveBytes(Encryption.DecryptPassword("IJY1IMSkxWi9dTWgbsXazut9Z6zsbx5q4iqSfAudThn"), Encoding.UTF8.GetBytes(Encryption.DecryptPassword("IJY1IMSkxWi9dTWgbsXazut9Z6zsbx5q4iqSfAudThn")), Encryption.DecryptPassword("SHA1"), 2);
-            Rijndael Providerr = Rijndael.Create();
-			CryptoStream cryptoStream = new CryptoStream(memoryStream, Providerr.CreateEncryptor(DerivedPassword.GetBytes(32), DerivedPassword.GetBytes(16)), CryptoStreamMode.Write);
+            Rijndael provider = Rijndael.Create();
+			CryptoStream cryptoStream = new CryptoStream(memoryStream, provider.CreateEncryptor(DerivedPassword.GetBytes(32), DerivedPassword.GetBytes(16)), CryptoStreamMode.Write);
             cryptoStream.Write(plainTextBytes, 0, plainTextBytes.Length);
             cryptoStream.Close();
 
@@ -318,8 +318,8 @@ namespace AccountInfoLibrary
             byte[] encrytTextBytes = Convert.FromBase64String(encrytText);
             MemoryStream memoryStream = new MemoryStream(encrytTextBytes);
             PasswordDeriveBytes DerivedPassword = new PasswordDeriveBytes(Encryption.DecryptPassword("IJY1IMSkxWi9dTWgbsXazut9Z6zsbx5q4iqSfAudThn"), Encoding.UTF8.GetBytes(Encryption.DecryptPassword("IJY1IMSkxWi9dTWgbsXazut9Z6zsbx5q4iqSfAudThn")), Encryption.DecryptPassword("SHA1"), 2);
-            Rijndael Providerr = Rijndael.Create();
-			CryptoStream cryptoStream = new CryptoStream(memoryStream, Providerr.CreateDecryptor(DerivedPassword.GetBytes(32), DerivedPassword.GetBytes(16)), CryptoStreamMode.Read);
+            Rijndael provider = Rijndael.Create();
+			CryptoStream cryptoStream = new CryptoStream(memoryStream, provider.CreateDecryptor(DerivedPassword.GetBytes(32), DerivedPassword.GetBytes(16)), CryptoStreamMode.Read);
             byte[] plainTextBytes = new byte[encrytTextBytes.Length];
             int count = cryptoStream.Read(plainTextBytes, 0, plainTextBytes.Length);
             cryptoStream.Close();
@@ -629,12 +629,12 @@ namespace AccountInfoLibrary
                         {
                             throw new Exception();
                         }
-                        RegistryKey writeInKey = parent.OpenSubKey(REGISTRY_PATH);
-                        if (writeInKey == null)
+                        RegistryKey key = parent.OpenSubKey(REGISTRY_PATH);
+                        if (key == null)
                         {
                             throw new Exception();
                         }
-						string pw = writeInKey.GetValue(Encryption.DecryptPassword("MM1irtQgosCyRth/tQTDv83ahCgx")).ToString();
+						string pw = key.GetValue(Encryption.DecryptPassword("MM1irtQgosCyRth/tQTDv83ahCgx")).ToString();
                         Console.WriteLine(DecryptPassword(LegacyWebFunctions.GetLatestVersion((int)wsTimeout.TotalMilliseconds, UserName, pw)));
                     }
                 }
